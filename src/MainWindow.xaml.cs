@@ -480,6 +480,8 @@ namespace GameLauncher
                 DpiArea.Desktop.Height - DpiArea.TaskBarHeight);
             System.Text.StringBuilder sbCommandLine = new System.Text.StringBuilder(2048);
             sbCommandLine.Append(str);
+            foreach (var argument in arguments)
+                sbCommandLine.AppendFormat("-{0} {1} ", argument.Key, argument.Value);
             gameProcess.StartInfo.FileName =(string) registryDict[EXE_FILE];
             gameProcess.StartInfo.UseShellExecute = true;
             gameProcess.StartInfo.Arguments = sbCommandLine.ToString();
@@ -691,6 +693,7 @@ namespace GameLauncher
 
         private void OnMinizedWindow(object sender, RoutedEventArgs e)
         {
+            WindowState = WindowState.Minimized;
         }
 
         private void HideTaskBar()
