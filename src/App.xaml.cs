@@ -26,7 +26,15 @@ namespace GameLauncher
             const string pathMatch = "CF94399tkxsGameClient";
             foreach (var p in processes)
             {
-                var versonInfo = p.MainModule.FileVersionInfo;
+                FileVersionInfo versonInfo;
+                try
+                {
+                    versonInfo = p.MainModule.FileVersionInfo;
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                    continue;
+                }
                 if (versonInfo != null && versonInfo.FileName.Contains(pathMatch))
                 {
                     VersionManager.Instance.SkipVersion = true;
@@ -88,6 +96,7 @@ namespace GameLauncher
         private string GetJsonValue(string json, string mathStr)
         {
             int nIndex = json.IndexOf(mathStr);
+            if (nIndex < 0) return string.Empty;
 
             int nLength = json.Substring(nIndex).IndexOf(',');
             if (nLength < 0)

@@ -310,7 +310,7 @@ namespace GameLauncher
                     request.ReadWriteTimeout = 10000;
                     if (tempFileStream != null)
                     {
-                        int nStartPos = Convert.ToInt32(tempFileStream.Length);
+                        long nStartPos = tempFileStream.Length;
                         request.AddRange(nStartPos);
                     }
                     response = (HttpWebResponse)request.GetResponse();
@@ -350,9 +350,14 @@ namespace GameLauncher
                 {
                     FileHelper.Instance.FileDelete((string) registryDict[DOWNLOAD_FILE]);
                     MessageBox.Show("游戏程序 Zip文件 MD5校验失败!!");
+                    if (_tryCount++ >= _tryConnentCount)
+                    {
+                        MessageBox.Show("已超出最大重连次数，请重新打开应用程序！");
+                        this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, invokeClose);
+                        return;
+                    }
                     Thread.Sleep(2000);
                     curDownLoadValue = 0;
-                    _tryCount = 0;
                     DoDownLoad();
                 }
             }
@@ -481,7 +486,9 @@ namespace GameLauncher
             System.Text.StringBuilder sbCommandLine = new System.Text.StringBuilder(2048);
             sbCommandLine.Append(str);
             foreach (var argument in arguments)
+            {
                 sbCommandLine.AppendFormat("-{0} {1} ", argument.Key, argument.Value);
+            }
             gameProcess.StartInfo.FileName =(string) registryDict[EXE_FILE];
             gameProcess.StartInfo.UseShellExecute = true;
             gameProcess.StartInfo.Arguments = sbCommandLine.ToString();
@@ -651,6 +658,7 @@ namespace GameLauncher
         private string GetJsonValue(string json, string mathStr)
         {
             int nIndex = json.IndexOf(mathStr);
+            if (nIndex < 0) return string.Empty;
 
             int nLength = json.Substring(nIndex).IndexOf(',');
             if (nLength < 0)
