@@ -21,21 +21,21 @@ namespace GameLauncher
 
         protected override void OnStartup(StartupEventArgs e)
         {
-            AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssmblyRsolve;
+            AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
             Process[] processes = Process.GetProcessesByName("GameClient");
             const string pathMatch = "CF94399tkxsGameClient";
             foreach (var p in processes)
             {
-                FileVersionInfo versonInfo;
+                FileVersionInfo versionInfo;
                 try
                 {
-                    versonInfo = p.MainModule.FileVersionInfo;
+                    versionInfo = p.MainModule.FileVersionInfo;
                 }
                 catch (System.ComponentModel.Win32Exception)
                 {
                     continue;
                 }
-                if (versonInfo != null && versonInfo.FileName.Contains(pathMatch))
+                if (versionInfo != null && versionInfo.FileName.Contains(pathMatch))
                 {
                     VersionManager.Instance.SkipVersion = true;
                     break;
@@ -52,7 +52,7 @@ namespace GameLauncher
 
         }
 
-        Assembly CurrentDomain_AssmblyRsolve(Object sender, ResolveEventArgs args)
+        Assembly CurrentDomain_AssemblyResolve(Object sender, ResolveEventArgs args)
         {
             ResourceManager resourceManager = new ResourceManager("GameLauncher.Properties.Resources",
                 Assembly.GetExecutingAssembly());
@@ -93,9 +93,9 @@ namespace GameLauncher
             }
         }
 
-        private string GetJsonValue(string json, string mathStr)
+        private string GetJsonValue(string json, string key)
         {
-            int nIndex = json.IndexOf(mathStr);
+            int nIndex = json.IndexOf(key);
             if (nIndex < 0) return string.Empty;
 
             int nLength = json.Substring(nIndex).IndexOf(',');

@@ -112,7 +112,7 @@ namespace GameLauncher
             return true;
         }
 
-        private void GotoDwonLoad()
+        private void GotoDownLoad()
         {
             DownLoadGrid.Visibility = Visibility.Visible;
             Thread.Sleep(1000);
@@ -129,14 +129,14 @@ namespace GameLauncher
 
         private int _tryCount = 0;
 
-        private int _tryConnentCount = 3;
+        private int _tryConnectCount = 3;
 
         private void ShowWindow(object sender, System.Windows.Forms.MouseEventArgs e)
         {
-            ShowLanucherWindow();
+            ShowLauncherWindow();
         }
 
-        private void ShowLanucherWindow()
+        private void ShowLauncherWindow()
         {
             WindowState = WindowState.Normal;
             Show();
@@ -242,7 +242,7 @@ namespace GameLauncher
             };
         }
 
-        private void ShowLanucherUI()
+        private void ShowLauncherUI()
         {
             DownLoadGrid.Visibility = Visibility.Hidden;
             StartGame(App.StartUpParams);
@@ -350,7 +350,7 @@ namespace GameLauncher
                 {
                     FileHelper.Instance.FileDelete((string) registryDict[DOWNLOAD_FILE]);
                     MessageBox.Show("游戏程序 Zip文件 MD5校验失败!!");
-                    if (_tryCount++ >= _tryConnentCount)
+                    if (_tryCount++ >= _tryConnectCount)
                     {
                         MessageBox.Show("已超出最大重连次数，请重新打开应用程序！");
                         this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, invokeClose);
@@ -389,7 +389,7 @@ namespace GameLauncher
                 }
 
 
-                if (_tryCount >= _tryConnentCount)
+                if (_tryCount >= _tryConnectCount)
                 {
                     MessageBox.Show("已超出最大重连次数，请重新打开应用程序！");
                     this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, invokeClose);
@@ -397,10 +397,10 @@ namespace GameLauncher
                 }
 
                 _tryCount++;
-                MessageBox.Show(string.Format("出现异常!尝试重连接:{0}/{1}", _tryCount, _tryConnentCount));
+                MessageBox.Show(string.Format("出现异常!尝试重连接:{0}/{1}", _tryCount, _tryConnectCount));
 
 
-                if (_tryCount <= _tryConnentCount)
+                if (_tryCount <= _tryConnectCount)
                 {
                     Thread.Sleep(2000);
                     DoDownLoad();
@@ -420,7 +420,7 @@ namespace GameLauncher
 
         private void Invoke2()
         {
-            ShowLanucherUI();
+            ShowLauncherUI();
         }
 
         private void Invoke3()
@@ -430,10 +430,10 @@ namespace GameLauncher
             textBlock.Text = text;
         }
 
-        private void Invoke4(long maxValue, long curVlue)
+        private void Invoke4(long maxValue, long curValue)
         {
             bar1.Maximum = maxValue;
-            bar1.Value = curVlue;
+            bar1.Value = curValue;
         }
 
         private void Invoke5()
@@ -540,10 +540,10 @@ namespace GameLauncher
 
         private void WindowClosed(object sender, EventArgs e)
         {
-            Process currentPorcee = Process.GetCurrentProcess();
-            if (currentPorcee != null)
+            Process currentProcess = Process.GetCurrentProcess();
+            if (currentProcess != null)
             {
-                currentPorcee.Kill();
+                currentProcess.Kill();
             }
         }
 
@@ -554,30 +554,30 @@ namespace GameLauncher
             remoteUrlZip = VersionManager.Instance.GetDownLoadURL();
             if (FileHelper.Instance.FileIsExists(Path.GetDirectoryName(exeFile) + ".zip"))
             {
-                GotoDwonLoad();
+                GotoDownLoad();
             }
             else if (FileHelper.Instance.FileIsExists(exeFile) && FileHelper.Instance.FileIsExists(versionFile))
             {
                 if (VersionManager.Instance.SkipVersion)
                 {
-                    ShowLanucherUI();
+                    ShowLauncherUI();
                 }
                 else
                 {
                     string value = string.Empty;
                     if (VersionManager.Instance.CheckVersion(versionFile, ref value))
                     {
-                        GotoDwonLoad();
+                        GotoDownLoad();
                     }
                     else
                     {
-                        ShowLanucherUI();
+                        ShowLauncherUI();
                     }
                 }
 
                 return;
             }
-            else GotoDwonLoad();
+            else GotoDownLoad();
         }
 
         private void TickHandler()
@@ -594,7 +594,7 @@ namespace GameLauncher
                         {
                             _gameProcess = null;
                         }
-                        ShowLanucherWindow();
+                        ShowLauncherWindow();
                     }
                 }
             };
@@ -655,9 +655,9 @@ namespace GameLauncher
             }
         }
 
-        private string GetJsonValue(string json, string mathStr)
+        private string GetJsonValue(string json, string key)
         {
-            int nIndex = json.IndexOf(mathStr);
+            int nIndex = json.IndexOf(key);
             if (nIndex < 0) return string.Empty;
 
             int nLength = json.Substring(nIndex).IndexOf(',');
@@ -665,10 +665,10 @@ namespace GameLauncher
             {
                 nLength = json.Length - nIndex;
             }
-            string[] strQid = json.Substring(nIndex, nLength).Split(':');
-            if (strQid.Length > 1)
+            string[] values = json.Substring(nIndex, nLength).Split(':');
+            if (values.Length > 1)
             {
-                return strQid[1].TrimEnd('}');
+                return values[1].TrimEnd('}');
             }
             return string.Empty;
         }
