@@ -146,21 +146,21 @@ namespace GameLauncher
 
         private delegate void InvokeMethod();
 
-        private delegate void InvokeMethod1(long m, long v);
+        private delegate void InvokeProgressMethod(long maxValue, long curValue);
 
-        private InvokeMethod invoke1;
+        private InvokeMethod invokeReady;
 
-        private InvokeMethod invoke2;
+        private InvokeMethod invokeLauncherUI;
 
-        private InvokeMethod invoke3;
+        private InvokeMethod invokeUnZipText;
 
-        private InvokeMethod invoke5;
+        private InvokeMethod invokeDownLoadText;
 
         private InvokeMethod invokeClose;
 
-        private InvokeMethod1 invoke4;
+        private InvokeProgressMethod invokeUnZipProgress;
 
-        private InvokeMethod1 invoke6;
+        private InvokeProgressMethod invokeDownLoadProgress;
 
 
         [DllImport("gdi32.dll", SetLastError = true, EntryPoint = "DeleteObject")]
@@ -196,12 +196,12 @@ namespace GameLauncher
             LauncherBgImg.ImageSource = DynamicSetImgSource(Properties.Resources.launcherBg);
 
 
-            invoke1 = Invoke1;
-            invoke2 = Invoke2;
-            invoke3 = Invoke3;
-            invoke5 = Invoke5;
-            invoke4 = Invoke4;
-            invoke6 = Invoke6;
+            invokeReady = InvokeReady;
+            invokeLauncherUI = InvokeLauncherUI;
+            invokeUnZipText = InvokeUnZipText;
+            invokeDownLoadText = InvokeDownLoadText;
+            invokeUnZipProgress = InvokeUnZipProgress;
+            invokeDownLoadProgress = InvokeDownLoadProgress;
             invokeClose = InvokeClose;
             if (!SearchRegistryKey())
             {
@@ -413,35 +413,35 @@ namespace GameLauncher
             this.Close();
         }
 
-        private void Invoke1()
+        private void InvokeReady()
         {
             label.Content = "准备完成!";
         }
 
-        private void Invoke2()
+        private void InvokeLauncherUI()
         {
             ShowLauncherUI();
         }
 
-        private void Invoke3()
+        private void InvokeUnZipText()
         {
             string text = "正在解压微端，请稍后...";
 
             textBlock.Text = text;
         }
 
-        private void Invoke4(long maxValue, long curValue)
+        private void InvokeUnZipProgress(long maxValue, long curValue)
         {
             bar1.Maximum = maxValue;
             bar1.Value = curValue;
         }
 
-        private void Invoke5()
+        private void InvokeDownLoadText()
         {
             textBlock.Text = "正在下载微端，请稍后...";
         }
 
-        private void Invoke6(long maxValue, long curValue)
+        private void InvokeDownLoadProgress(long maxValue, long curValue)
         {
             bar1.Maximum = maxValue;
             bar1.Value = curValue;
@@ -453,14 +453,14 @@ namespace GameLauncher
             if (curvalue == maxValue)
             {
                 FileHelper.Instance.FileDelete((string) registryDict[DOWNLOAD_FILE]);
-                this.Dispatcher.Invoke(DispatcherPriority.Render, invoke1);
+                this.Dispatcher.Invoke(DispatcherPriority.Render, invokeReady);
                 Thread.Sleep(1000);
-                this.Dispatcher.Invoke(DispatcherPriority.Render, invoke2);
+                this.Dispatcher.Invoke(DispatcherPriority.Render, invokeLauncherUI);
             }
             else
             {
-                this.Dispatcher.Invoke(DispatcherPriority.Render, invoke3);
-                this.Dispatcher.Invoke(DispatcherPriority.Render, invoke4, maxValue, curvalue);
+                this.Dispatcher.Invoke(DispatcherPriority.Render, invokeUnZipText);
+                this.Dispatcher.Invoke(DispatcherPriority.Render, invokeUnZipProgress, maxValue, curvalue);
             }
         }
 
@@ -471,8 +471,8 @@ namespace GameLauncher
         private void OnProgress(long cv, long mv)
         {
             curDownLoadValue += cv;
-            this.Dispatcher.Invoke(DispatcherPriority.Render, invoke5);
-            this.Dispatcher.Invoke(DispatcherPriority.Render, invoke6, maxDownLoadValue, curDownLoadValue);
+            this.Dispatcher.Invoke(DispatcherPriority.Render, invokeDownLoadText);
+            this.Dispatcher.Invoke(DispatcherPriority.Render, invokeDownLoadProgress, maxDownLoadValue, curDownLoadValue);
         }
 
 
