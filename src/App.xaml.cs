@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Resources;
 using System.Windows;
-using GameLauncher.File;
 using GameLauncher.Version;
 
 namespace GameLauncher
@@ -52,7 +50,7 @@ namespace GameLauncher
 
         }
 
-        Assembly CurrentDomain_AssemblyResolve(Object sender, ResolveEventArgs args)
+        Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
             ResourceManager resourceManager = new ResourceManager("GameLauncher.Properties.Resources",
                 Assembly.GetExecutingAssembly());

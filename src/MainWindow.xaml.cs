@@ -18,9 +18,6 @@ using System.Security.Cryptography;
 using System.Threading;
 using GameLauncher.Utility.Utils;
 using GameLauncher.Web;
-using TimerCallback = System.Threading.TimerCallback;
-using System.Windows.Controls;
-using GameLauncher.Properties;
 
 namespace GameLauncher
 {
@@ -53,7 +50,7 @@ namespace GameLauncher
                 return ((float)size / _mb).ToString("f2") + MB;
             }
             else if (size >= _kb) return ((float)size / _kb).ToString("f2") + KB;
-            else return ((size).ToString() + "B");
+            else return size.ToString() + B;
         }
 
         internal const string APP_REGISTRY_KEY_PATH = @"SOFTWARE\DranoroStudio\CF94399tkxsGame";
@@ -171,13 +168,13 @@ namespace GameLauncher
         /// </summary>
         /// <param name="bm"></param>
         /// <returns></returns>
-        private BitmapSource DynamicSetImgSource(System.Drawing.Bitmap bm)
+        private BitmapSource DynamicSetImgSource(Bitmap bm)
         {
             //转换为ImageSource
             IntPtr ip = bm.GetHbitmap();
             BitmapSource bitmapSource =
                 Imaging.CreateBitmapSourceFromHBitmap(
-                    ip, IntPtr.Zero, System.Windows.Int32Rect.Empty,
+                    ip, IntPtr.Zero, Int32Rect.Empty,
                     BitmapSizeOptions.FromEmptyOptions());
             //释放hBitmap所占用的非托管内存，不然图片会越来越大
             DeleteObject(ip);
@@ -261,7 +258,7 @@ namespace GameLauncher
             try
             {
                 var file = System.IO.File.OpenRead(filePath);
-                byte[] retVal = System.Security.Cryptography.MD5.Create().ComputeHash(file);
+                byte[] retVal = MD5.Create().ComputeHash(file);
                 file.Close();
                 return BitConverter.ToString(retVal).Replace("-", String.Empty).ToLower();
             }
@@ -310,8 +307,7 @@ namespace GameLauncher
                     request.ReadWriteTimeout = 10000;
                     if (tempFileStream != null)
                     {
-                        long nStartPos = tempFileStream.Length;
-                        request.AddRange(nStartPos);
+                        request.AddRange(tempFileStream.Length);
                     }
                     response = (HttpWebResponse)request.GetResponse();
                     if (response.ContentLength > -1)
@@ -353,7 +349,7 @@ namespace GameLauncher
                     if (_tryCount++ >= _tryConnectCount)
                     {
                         MessageBox.Show("已超出最大重连次数，请重新打开应用程序！");
-                        this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, invokeClose);
+                        this.Dispatcher.Invoke(DispatcherPriority.Send, invokeClose);
                         return;
                     }
                     Thread.Sleep(2000);
@@ -392,7 +388,7 @@ namespace GameLauncher
                 if (_tryCount >= _tryConnectCount)
                 {
                     MessageBox.Show("已超出最大重连次数，请重新打开应用程序！");
-                    this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, invokeClose);
+                    this.Dispatcher.Invoke(DispatcherPriority.Send, invokeClose);
                     return;
                 }
 
@@ -425,9 +421,7 @@ namespace GameLauncher
 
         private void InvokeUnZipText()
         {
-            string text = "正在解压微端，请稍后...";
-
-            textBlock.Text = text;
+            textBlock.Text = "正在解压微端，请稍后...";
         }
 
         private void InvokeUnZipProgress(long maxValue, long curValue)
@@ -481,10 +475,9 @@ namespace GameLauncher
         private Process StartGame(Dictionary<string, string> arguments)
         {
             Process gameProcess = new Process();
-            string str = string.Format("-screen-fullscreen 0 -screen-width {0} -screen-height {1} ", DpiArea.Desktop.Width,
-                DpiArea.Desktop.Height - DpiArea.TaskBarHeight);
             System.Text.StringBuilder sbCommandLine = new System.Text.StringBuilder(2048);
-            sbCommandLine.Append(str);
+            sbCommandLine.AppendFormat("-screen-fullscreen 0 -screen-width {0} -screen-height {1} ", DpiArea.Desktop.Width,
+                DpiArea.Desktop.Height - DpiArea.TaskBarHeight);
             foreach (var argument in arguments)
             {
                 sbCommandLine.AppendFormat("-{0} {1} ", argument.Key, argument.Value);
@@ -590,10 +583,7 @@ namespace GameLauncher
                 {
                     if (_gameProcess.HasExited)
                     {
-                        if (_gameProcess != null)
-                        {
-                            _gameProcess = null;
-                        }
+                        _gameProcess = null;
                         ShowLauncherWindow();
                     }
                 }
@@ -641,10 +631,8 @@ namespace GameLauncher
                     
                         jsonResult = jsonResult.Replace("\"", string.Empty);
                         var cmdParams = new Dictionary<string, string>();
-                        var uid = GetJsonValue(jsonResult, "qid");
-                        cmdParams.Add("uid", uid);
-                        var skey = GetJsonValue(jsonResult, "server_id");
-                        cmdParams.Add("skey", skey);
+                        cmdParams.Add("uid", GetJsonValue(jsonResult, "qid"));
+                        cmdParams.Add("skey", GetJsonValue(jsonResult, "server_id"));
                         cmdParams.Add("exts", GetJsonValue(jsonResult, "accessToken"));
                         cmdParams.Add("is_adult", GetJsonValue(jsonResult, "isAdult"));
                         _gameProcess = StartGame(cmdParams);
